@@ -1,0 +1,10 @@
+namespace Bible_Bot
+{
+    public partial class AppShell : Shell
+    {
+        public AppShell()
+        {
+            InitializeComponent();
+        }
+    }
+}

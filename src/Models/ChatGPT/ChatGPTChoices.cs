@@ -1,0 +1,8 @@
+namespace Bible_Bot
+{
+    public class ChatGPTChoices
+    {
+        public ChatGPTMessage message { get; set; }
+    }
+
+}
