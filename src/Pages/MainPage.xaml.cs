@@ -92,7 +92,7 @@ public partial class MainPage: ContentPage
         body.messages = new[] { new ChatGPTMessage() { content = questionModel, role = "user" } };
         string jsonBody = System.Text.Json.JsonSerializer.Serialize(body);
 
-        var postRequest = await httpClient.PostAsync("https://api.openai.com/v1/chat/completions", new StringContent(jsonBody, Encoding.UTF8, "application/json"));
+        var postRequest = await httpClient.PostAsync(Environment.GetEnvironmentVariable("OPENAI_API_URL") ?? "https://api.openai.com/v1/chat/completions", new StringContent(jsonBody, Encoding.UTF8, "application/json"));
 
         if (postRequest.IsSuccessStatusCode)
         {
