@@ -68,7 +68,7 @@ public sealed class Phone : SynchronizationContext
     {
         if (view is not { IsVisible: true }) yield break;
         yield return view;
-        var children = view switch { ScrollView s => [s.Content], Layout l => l.Children, _ => [] };
+        IEnumerable<View> children = view switch { ScrollView { Content: { } content } => [content], Layout l => l.Children, _ => [] };
         foreach (var child in children)
             foreach (var shown in Visible(child))
                 yield return shown;
