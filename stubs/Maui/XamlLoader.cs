@@ -71,7 +71,7 @@ sealed class XamlLoader(Assembly assembly, string resource, object root)
         return value;
     }
 
-    void Place(object target, PropertyInfo property, object value)
+    static void Place(object target, PropertyInfo property, object value)
     {
         if (property.CanWrite) property.SetValue(target, value);
         else ((System.Collections.IList)property.GetValue(target)!).Add(value);
