@@ -92,7 +92,16 @@ public partial class MainPage: ContentPage
         body.messages = new[] { new ChatGPTMessage() { content = questionModel, role = "user" } };
         string jsonBody = System.Text.Json.JsonSerializer.Serialize(body);
 
-        var postRequest = await httpClient.PostAsync(Environment.GetEnvironmentVariable("OPENAI_API_URL") ?? "https://api.openai.com/v1/chat/completions", new StringContent(jsonBody, Encoding.UTF8, "application/json"));
+        HttpResponseMessage postRequest;
+        try
+        {
+            postRequest = await httpClient.PostAsync(Environment.GetEnvironmentVariable("OPENAI_API_URL") ?? "https://api.openai.com/v1/chat/completions", new StringContent(jsonBody, Encoding.UTF8, "application/json"));
+        }
+        catch (Exception e) when (e is HttpRequestException or TaskCanceledException)  // no network, or the request timed out
+        {
+            BotAnswer.Text = "Error please try again later.";
+            return;
+        }
 
         if (postRequest.IsSuccessStatusCode)
         {

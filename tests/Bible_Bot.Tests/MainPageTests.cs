@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using Bible_Bot;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Maui.Controls;
@@ -107,6 +109,24 @@ public class MainPageTests(ServerFixture fixture) : IClassFixture<ServerFixture>
         phone.Execute("tap LetsGoButton");
 
         Assert.Equal("Error please try again later.", Answer(phone));
+    }
+
+    [Fact]
+    public void AnUnreachableServerShowsAnErrorAndLeavesTheQuestionEntryUsable()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);  // a free port that nothing listens on
+        listener.Start();
+        listener.Stop();
+        Environment.SetEnvironmentVariable("OPENAI_API_URL", $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/v1/chat/completions");
+        var phone = new Phone();
+        phone.Execute("tap LetsGoButton");
+
+        Assert.Equal("Error please try again later.", Answer(phone));
+        phone.Execute("type Why?");
+        phone.Execute("tap Send");
+        Assert.Equal("Error please try again later.", Answer(phone));
+        Assert.True(Find<Button>(phone, "Send") is { IsVisible: true, IsEnabled: true });
+        Assert.True(Find<Editor>(phone, "MainEntry").IsEnabled);
     }
 
     [Fact]
