@@ -10,7 +10,7 @@ namespace Bible_Bot;
 
 public partial class MainPage: ContentPage
 {
-    private Random r = new Random(DateTime.Now.Millisecond);
+    private Random random = new Random(DateTime.Now.Millisecond);
 
     public MainPage()
     {
@@ -35,12 +35,12 @@ public partial class MainPage: ContentPage
             {
                 MainEntry.Text = MainEntry.Text.Substring(0, 350);
             }
-            string model = "You must answer with the wisdom from the bible as though you had the character of Jesus's and God revealed in the bible. This is my question/what I need guidance on: " + MainEntry.Text;
+            string prompt = "You must answer with the wisdom from the bible as though you had the character of Jesus's and God revealed in the bible. This is my question/what I need guidance on: " + MainEntry.Text;
 
-            await GenerateResponseFromText(model);
+            await GenerateResponseFromText(prompt);
             MainEntry.IsEnabled = true;
             Send.IsEnabled = true;
-            var result = r.NextInt64(1, 31);
+            var result = random.NextInt64(1, 31);
             RandomDonationRequest.IsVisible = result == 15;  // one in thirty chance to ask for a donation
 
         };
@@ -60,16 +60,16 @@ public partial class MainPage: ContentPage
             or.IsVisible = false;
 
             string startquestionprompt = "Select a Random verse from the entire bible (using today's date as the random seed). Show the verse. give a devotional on the verse. and then a prayer to apply it to ones own life. don't include the words 'random verse' in your response. Start with the words 'Random Devotional' on its own line for the title";
-            string model = "You must answer with the wisdom from the bible as though you had the character of Jesus's and God revealed in the bible. " + startquestionprompt;
+            string prompt = "You must answer with the wisdom from the bible as though you had the character of Jesus's and God revealed in the bible. " + startquestionprompt;
 
-            await GenerateResponseFromText(model);
+            await GenerateResponseFromText(prompt);
             MainEntryLayout.IsVisible = true;
             Clear.IsVisible = false;
             MainEntry.IsEnabled = true;
             Send.IsVisible = true;
             Send.IsEnabled = true;
             MainTitle.IsVisible = true;
-            var result = r.NextInt64(1, 31);
+            var result = random.NextInt64(1, 31);
             RandomDonationRequest.IsVisible = result == 15;  // one in thirty chance to ask for a donation
         };
 
@@ -81,7 +81,7 @@ public partial class MainPage: ContentPage
         };
     }
 
-    private async Task GenerateResponseFromText(string questionModel)
+    private async Task GenerateResponseFromText(string prompt)
     {
         HttpClient httpClient = new HttpClient();
         var openAiToken = "YOUR_OPEN_AI_TOKEN";
@@ -89,7 +89,7 @@ public partial class MainPage: ContentPage
 
         var body = new ChatGPTBody();
         body.model = "gpt-3.5-turbo";
-        body.messages = new[] { new ChatGPTMessage() { content = questionModel, role = "user" } };
+        body.messages = new[] { new ChatGPTMessage() { content = prompt, role = "user" } };
         string jsonBody = System.Text.Json.JsonSerializer.Serialize(body);
 
         HttpResponseMessage postRequest;
