@@ -31,9 +31,9 @@ public partial class MainPage: ContentPage
             MainEntry.IsEnabled = false;
             Send.IsEnabled = false;
             BotAnswer.Text = "Thinking...please wait";
-            if(MainEntry.Text.Length > 350)
+            if(MainEntry.Text.Length > MainEntry.MaxLength)
             {
-                MainEntry.Text = MainEntry.Text.Substring(0, 350);
+                MainEntry.Text = MainEntry.Text.Substring(0, MainEntry.MaxLength);
             }
             string prompt = "You must answer with the wisdom from the bible as though you had the character of Jesus's and God revealed in the bible. This is my question/what I need guidance on: " + MainEntry.Text;
 
